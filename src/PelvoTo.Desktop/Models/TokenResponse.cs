@@ -1,0 +1,6 @@
+namespace PelvoTo.Desktop.Models;
+
+public sealed class TokenResponse
+{
+    public string AccessToken { get; set; } = "";
+}

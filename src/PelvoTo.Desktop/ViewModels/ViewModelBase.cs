@@ -1,0 +1,7 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+
+namespace PelvoTo.Desktop.ViewModels;
+
+public abstract class ViewModelBase : ObservableObject
+{
+}

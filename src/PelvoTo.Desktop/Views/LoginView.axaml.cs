@@ -1,0 +1,9 @@
+namespace PelvoTo.Desktop.Views;
+
+public partial class LoginView : Avalonia.Controls.UserControl
+{
+    public LoginView()
+    {
+        InitializeComponent();
+    }
+}
