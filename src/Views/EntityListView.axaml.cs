@@ -19,8 +19,6 @@ namespace PelvoTo.Desktop.Views;
 
 public partial class EntityListView : UserControl
 {
-    public EntityListView() => InitializeComponent();
-
     private void InitializeComponent()
     {
         Styles.Add(new Style(x => x.OfType<ListBox>().Class("table").Descendant().OfType<ListBoxItem>())
@@ -79,7 +77,7 @@ public partial class EntityListView : UserControl
                                 new TextBlock
                                 {
                                     Classes = { "muted" },
-                                    [!TextBlock.TextProperty] = new Binding("Subtitle"),
+                                    [!TextBlock.TextProperty] = new Binding("Description"),
                                     Margin = new Thickness(0, 4, 0, 0),
                                 },
                             }
@@ -96,20 +94,20 @@ public partial class EntityListView : UserControl
                                 {
                                     Classes = { "secondary" },
                                     Content = "Open in browser",
-                                    [!Button.CommandProperty] = new Binding("OpenInBrowserCommand"),
-                                    [!Visual.IsVisibleProperty] = new Binding("CanOpenInBrowser"),
+                                    [!Button.CommandProperty] = new Binding("OpenWebCommand"),
+                                    [!Visual.IsVisibleProperty] = new Binding("HasWeb"),
                                 },
                                 new Button
                                 {
                                     Classes = { "secondary" },
                                     Content = "Sync now",
-                                    [!Button.CommandProperty] = new Binding("SyncCommand"),
+                                    [!Button.CommandProperty] = new Binding("SyncNowCommand"),
                                 },
                                 new Button
                                 {
                                     Classes = { "primary" },
-                                    [!ContentControl.ContentProperty] = new Binding("CreateLabel"),
-                                    [!Button.CommandProperty] = new Binding("CreateCommand"),
+                                    [!ContentControl.ContentProperty] = new Binding("NewLabel"),
+                                    [!Button.CommandProperty] = new Binding("NewCommand"),
                                     [!Visual.IsVisibleProperty] = new Binding("CanCreate"),
                                 },
                             }
@@ -125,7 +123,7 @@ public partial class EntityListView : UserControl
                     {
                         new TextBox
                         {
-                            [!TextBox.TextProperty] = new Binding("SearchText"),
+                            [!TextBox.TextProperty] = new Binding("Search"),
                             PlaceholderText = "Search…",
                         },
                         new ComboBox
@@ -133,9 +131,9 @@ public partial class EntityListView : UserControl
                             [Grid.ColumnProperty] = 1,
                             Margin = new Thickness(10, 0, 0, 0),
                             MinWidth = 170,
-                            [!ItemsControl.ItemsSourceProperty] = new Binding("FilterOptions"),
-                            [!SelectingItemsControl.SelectedItemProperty] = new Binding("SelectedFilter"),
-                            [!Visual.IsVisibleProperty] = new Binding("HasFilters"),
+                            [!ItemsControl.ItemsSourceProperty] = new Binding("StatusOptions"),
+                            [!SelectingItemsControl.SelectedItemProperty] = new Binding("StatusFilter"),
+                            [!Visual.IsVisibleProperty] = new Binding("HasStatusFilter"),
                             VerticalAlignment = VerticalAlignment.Stretch,
                             ItemTemplate = new FuncDataTemplate<Option>((_, _) => CreateOptionItem()),
                         },
@@ -156,10 +154,10 @@ public partial class EntityListView : UserControl
                     [!Border.BackgroundProperty] = new DynamicResourceExtension("Bo.InfoSoft"),
                     CornerRadius = new CornerRadius(10),
                     Padding = new Thickness(12, 8),
-                    [!Visual.IsVisibleProperty] = new Binding("Notice") { Converter = StringConverters.IsNotNullOrEmpty },
+                    [!Visual.IsVisibleProperty] = new Binding("Message") { Converter = StringConverters.IsNotNullOrEmpty },
                     Child = new TextBlock
                     {
-                        [!TextBlock.TextProperty] = new Binding("Notice"),
+                        [!TextBlock.TextProperty] = new Binding("Message"),
                         [!TextBlock.ForegroundProperty] = new DynamicResourceExtension("Bo.Info"),
                         FontSize = 13,
                         TextWrapping = TextWrapping.Wrap,
@@ -190,7 +188,7 @@ public partial class EntityListView : UserControl
                                             new ItemsControl
                                             {
                                                 [Grid.ColumnProperty] = 1,
-                                                [!ItemsControl.ItemsSourceProperty] = new Binding("Columns"),
+                                                [!ItemsControl.ItemsSourceProperty] = new Binding("Headers"),
                                                 ItemsPanel = new FuncTemplate<Panel>(() => CreateHeaderCellsPanel()),
                                                 ItemTemplate = new FuncDataTemplate<CellVm>((_, _) => CreateHeaderCell()),
                                             },
@@ -248,7 +246,7 @@ public partial class EntityListView : UserControl
                             Width = 400,
                             Margin = new Thickness(16, 0, 0, 0),
                             Padding = new Thickness(0),
-                            [!Visual.IsVisibleProperty] = new Binding("IsDetailOpen"),
+                            [!Visual.IsVisibleProperty] = new Binding("IsPanelOpen"),
                             Child = new Grid
                             {
                                 RowDefinitions = new RowDefinitions("Auto,*,Auto"),
@@ -269,7 +267,7 @@ public partial class EntityListView : UserControl
                                                     {
                                                         Classes = { "h3" },
                                                         [!TextBlock.TextProperty] = new Binding("DetailTitle"),
-                                                        [!Visual.IsVisibleProperty] = new Binding("IsViewing"),
+                                                        [!Visual.IsVisibleProperty] = new Binding("ShowDetail"),
                                                         TextWrapping = TextWrapping.Wrap,
                                                     },
                                                     new TextBlock
@@ -283,7 +281,7 @@ public partial class EntityListView : UserControl
                                                         Classes = { "pill" },
                                                         [!Border.BackgroundProperty] = new DynamicResourceExtension("Bo.WarningSoft"),
                                                         HorizontalAlignment = HorizontalAlignment.Left,
-                                                        [!Visual.IsVisibleProperty] = new Binding("IsPendingSync"),
+                                                        [!Visual.IsVisibleProperty] = new Binding("DetailIsLocal"),
                                                         Child = new TextBlock
                                                         {
                                                             Text = "Waiting to sync",
@@ -298,7 +296,7 @@ public partial class EntityListView : UserControl
                                                 Classes = { "ghost" },
                                                 Content = "✕",
                                                 VerticalAlignment = VerticalAlignment.Top,
-                                                [!Button.CommandProperty] = new Binding("CloseDetailCommand"),
+                                                [!Button.CommandProperty] = new Binding("ClosePanelCommand"),
                                                 [ToolTip.TipProperty] = "Close",
                                             },
                                         }
@@ -315,12 +313,12 @@ public partial class EntityListView : UserControl
                                                 new StackPanel
                                                 {
                                                     Spacing = 10,
-                                                    [!Visual.IsVisibleProperty] = new Binding("IsViewing"),
+                                                    [!Visual.IsVisibleProperty] = new Binding("ShowDetail"),
                                                     Children =
                                                     {
                                                         new ItemsControl
                                                         {
-                                                            [!ItemsControl.ItemsSourceProperty] = new Binding("DetailPairs"),
+                                                            [!ItemsControl.ItemsSourceProperty] = new Binding("Details"),
                                                             ItemTemplate = new FuncDataTemplate<DetailPair>((_, _) => CreateDetailPairItem()),
                                                         },
                                                         new Border
@@ -328,11 +326,11 @@ public partial class EntityListView : UserControl
                                                             [!Border.BackgroundProperty] = new DynamicResourceExtension("Bo.Muted"),
                                                             CornerRadius = new CornerRadius(8),
                                                             Padding = new Thickness(10, 8),
-                                                            [!Visual.IsVisibleProperty] = new Binding("DetailNote") { Converter = StringConverters.IsNotNullOrEmpty },
+                                                            [!Visual.IsVisibleProperty] = new Binding("ReadOnlyNote") { Converter = StringConverters.IsNotNullOrEmpty },
                                                             Child = new TextBlock
                                                             {
                                                                 Classes = { "muted" },
-                                                                [!TextBlock.TextProperty] = new Binding("DetailNote"),
+                                                                [!TextBlock.TextProperty] = new Binding("ReadOnlyNote"),
                                                                 TextWrapping = TextWrapping.Wrap,
                                                             }
                                                         },
@@ -373,7 +371,7 @@ public partial class EntityListView : UserControl
                                                 new StackPanel
                                                 {
                                                     Spacing = 10,
-                                                    [!Visual.IsVisibleProperty] = new Binding("IsViewing"),
+                                                    [!Visual.IsVisibleProperty] = new Binding("ShowDetail"),
                                                     Children =
                                                     {
                                                         new ItemsControl
@@ -416,30 +414,30 @@ public partial class EntityListView : UserControl
                                                                             Classes = { "ghost" },
                                                                             Content = "Delete",
                                                                             [!TemplatedControl.ForegroundProperty] = new DynamicResourceExtension("Bo.Danger"),
-                                                                            [!Button.CommandProperty] = new Binding("DeleteCommand"),
-                                                                            [!Visual.IsVisibleProperty] = new Binding("!IsConfirmingDelete"),
+                                                                            [!Button.CommandProperty] = new Binding("AskDeleteCommand"),
+                                                                            [!Visual.IsVisibleProperty] = new Binding("!ConfirmingDelete"),
                                                                         },
                                                                         new TextBlock
                                                                         {
                                                                             Classes = { "muted" },
                                                                             Text = "Delete?",
                                                                             VerticalAlignment = VerticalAlignment.Center,
-                                                                            [!Visual.IsVisibleProperty] = new Binding("IsConfirmingDelete"),
+                                                                            [!Visual.IsVisibleProperty] = new Binding("ConfirmingDelete"),
                                                                         },
                                                                         new Button
                                                                         {
                                                                             Classes = { "ghost" },
                                                                             Content = "No",
                                                                             [!Button.CommandProperty] = new Binding("CancelCommand"),
-                                                                            [!Visual.IsVisibleProperty] = new Binding("IsConfirmingDelete"),
+                                                                            [!Visual.IsVisibleProperty] = new Binding("ConfirmingDelete"),
                                                                         },
                                                                         new Button
                                                                         {
                                                                             Classes = { "primary" },
                                                                             [!TemplatedControl.BackgroundProperty] = new DynamicResourceExtension("Bo.Danger"),
                                                                             Content = "Yes, delete",
-                                                                            [!Button.CommandProperty] = new Binding("ConfirmDeleteCommand"),
-                                                                            [!Visual.IsVisibleProperty] = new Binding("IsConfirmingDelete"),
+                                                                            [!Button.CommandProperty] = new Binding("DeleteCommand"),
+                                                                            [!Visual.IsVisibleProperty] = new Binding("ConfirmingDelete"),
                                                                         },
                                                                     }
                                                                 },

@@ -161,8 +161,8 @@ public partial class SyncEngine : ObservableObject
                 {
                     case "applied":
                         store.RemoveOutbox(r.Id);
-                        if (r.Row is not null) store.UpsertFromServer(r.Table, r.Row, dirty: true);
-                        else store.DeleteFromServer(r.Table, r.RecordId, dirty: true);
+                        if (r.Row is not null) store.UpsertFromServer(r.Table, r.Row, force: true);
+                        else store.DeleteFromServer(r.Table, r.RecordId, force: true);
                         break;
                     case "conflict":
                         // Keep the local intent AND the server's version so the user
@@ -216,7 +216,7 @@ public partial class SyncEngine : ObservableObject
                 foreach (var (table, rows) in page!.Tables)
                     foreach (var row in rows)
                     {
-                        store.UpsertFromServer(table, row, dirty: false);
+                        store.UpsertFromServer(table, row, force: false);
                         if (seen is not null && JsonX.Str(row["id"]) is { } pid)
                         {
                             if (!seen.TryGetValue(table, out var set)) seen[table] = set = new HashSet<string>();
@@ -224,7 +224,7 @@ public partial class SyncEngine : ObservableObject
                         }
                     }
                 foreach (var d in page.Deletes)
-                    store.DeleteFromServer(d.Table, d.Id, dirty: false);
+                    store.DeleteFromServer(d.Table, d.Id, force: false);
             });
 
             changed |= page!.Tables.Count > 0 || page.Deletes.Count > 0;
@@ -247,7 +247,7 @@ public partial class SyncEngine : ObservableObject
                         if (id is null) continue;
                         if (seen.TryGetValue(t, out var set) && set.Contains(id)) continue;
                         if (row["_local"] is not null) continue; // keep unsaved local rows
-                        store.DeleteFromServer(t, id, dirty: false);
+                        store.DeleteFromServer(t, id, force: false);
                     }
             });
             store.SetMeta("sync.lastFull", DateTime.UtcNow.ToString("o"));
@@ -281,8 +281,8 @@ public partial class SyncEngine : ObservableObject
     {
         var store = LocalStore.Current!;
         store.RemoveOutbox(item.Id);
-        if (item.Server is not null) store.UpsertFromServer(item.Table, item.Server, dirty: true);
-        else store.DeleteFromServer(item.Table, item.RecordId, dirty: true);
+        if (item.Server is not null) store.UpsertFromServer(item.Table, item.Server, force: true);
+        else store.DeleteFromServer(item.Table, item.RecordId, force: true);
         RefreshCounts();
         DataChanged?.Invoke();
         _ = SyncNowAsync();

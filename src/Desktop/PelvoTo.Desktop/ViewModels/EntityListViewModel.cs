@@ -9,20 +9,6 @@ using ThreadTasks = System.Threading.Tasks;
 
 namespace PelvoTo.Desktop.ViewModels;
 
-/// <summary>One styled table header cell.</summary>
-public class CellVm(string text, double width)
-{
-    public string Text { get; } = text;
-    public double Width { get; } = width;
-}
-
-/// <summary>One label/value pair in the details panel.</summary>
-public class DetailPair(string label, string value)
-{
-    public string Label { get; } = label;
-    public string Value { get; } = value;
-}
-
 /// <summary>
 /// One generic, column-defined entity list — used for every synced section.
 /// Each row carries a pre-rendered cell per column, so the view is a plain
@@ -275,7 +261,7 @@ public partial class EntityListViewModel : ViewModelBase, IDisposable
     private void Delete()
     {
         if (SelectedRow == null) return;
-        SyncEngine.Instance.Queue(Def.Table, "delete", SelectedRow.Id);
+        SyncEngine.Instance.Queue(Def.Table, "delete", SelectedRow.Id, null);
         ConfirmingDelete = false;
         SelectedRow = null;
         HasSelection = false;

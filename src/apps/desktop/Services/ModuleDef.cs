@@ -10,6 +10,9 @@ public sealed record Option(string Value, string Label)
     public override string ToString() => Label;
 }
 
+/// <summary>How a form field is edited; fields without a kind are text.</summary>
+public enum FieldKind { Text, Number, Date, DateTime, Select, Bool, Multiline }
+
 /// <summary>
 /// One editable form field. <see cref="Key"/> is the camelCase API field.
 /// </summary>

@@ -21,7 +21,7 @@ public partial class MainViewModel : ViewModelBase
     private async Task StartAsync()
     {
         var restore = await AppServices.Api.TryRestoreAsync();
-        if (restore == ApiClient.RestoreResult.Success)
+        if (restore == ApiClient.RestoreResult.Ok)
         {
             try { await EnterAppAsync(); return; }
             catch { /* fall through to cached offline entry */ }
