@@ -1,0 +1,11 @@
+using Avalonia.Controls;
+
+namespace PelvoTo.Desktop.Views;
+
+public partial class ShellView : UserControl
+{
+    public ShellView()
+    {
+        InitializeComponent();
+    }
+}
