@@ -24,7 +24,7 @@ public partial class EntityListView : UserControl
 
     private void OnRowDoubleTapped(object? sender, TappedEventArgs e)
     {
-        if (DataContext is EntityListViewModel vm && vm.EditCommand.CanExecute(null))
+        if (DataContext is EntityListViewModel { CanEdit: true } vm && vm.EditCommand.CanExecute(null))
             vm.EditCommand.Execute(null);
     }
 
