@@ -17,8 +17,9 @@ namespace PelvoTo.Api
             var builder = WebApplication.CreateBuilder(args);
             builder.WebHost.UseUrls(builder.Configuration["urls"] ?? "http://localhost:4000");
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
-            var app = builder.Build();
             var store = new Store(Path.Combine(AppContext.BaseDirectory, "seed.json"));
+            builder.Services.AddSingleton(store);
+            var app = builder.Build();
             var pageSize = int.TryParse(builder.Configuration["PageSize"], out var p) ? p : 200;
 
             var api = app.MapGroup("/api");

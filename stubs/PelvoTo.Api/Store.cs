@@ -235,6 +235,7 @@ public sealed class Store
                     if (Numbering.TryGetValue(table, out var n)) row[n.Field] = $"{n.Prefix}{rows.Count + 1:000}";
                     if (table == "materials") row["quantityOnHand"] = data["openingStock"]?.DeepClone() ?? 0;
                     rows[recordId] = row;
+                    _deletes.RemoveAll(d => d.Table == table && d.Id == recordId); // recreated
                     Touch(row, data);
                     Log(by, "created", table);
                     return Result("applied", null, Copy(row));

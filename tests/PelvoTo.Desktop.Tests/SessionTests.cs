@@ -67,6 +67,9 @@ public class SessionTests
 
         TestApp.Reset(stub.ApiUrl);
         var supervisor = await TestApp.SignInAsync(new MainViewModel(), "supervisor@msasa.test", "super-pass-1");
+        var dashboard = Assert.IsType<DashboardViewModel>(supervisor.CurrentPage);
+        await TestApp.Until(() => dashboard.IsLoading ? null : dashboard);
+        Assert.Equal(("2", "–", "–"), (dashboard.ActiveProjects, dashboard.Expenses, dashboard.Budget)); // no finance view
         Assert.Equal(["Menu", "People", "Supply", "Insights", "General"], supervisor.Sections.Select(s => s.Title));
         var keys = supervisor.Sections.SelectMany(s => s.Items).Select(i => i.Key).ToList();
         Assert.DoesNotContain("payroll", keys);
@@ -79,6 +82,11 @@ public class SessionTests
         Assert.IsType<EntityListViewModel>(supervisor.CurrentPage);
         supply.ToggleCommand.Execute(null);
         Assert.True(supply.ShowDot);
+
+        supervisor.NavigateCommand.Execute("settings");
+        var settings = Assert.IsType<PlaceholderViewModel>(supervisor.CurrentPage);
+        Assert.Equal("Settings", settings.Title);
+        Assert.True(settings.HasWeb);
 
         supervisor.NavigateCommand.Execute("profile");
         Assert.IsType<ProfileViewModel>(supervisor.CurrentPage);

@@ -1,10 +1,12 @@
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
+using System.Text.Json.Nodes;
 using Avalonia;
 using Avalonia.Headless;
 using Avalonia.Threading;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
 using PelvoTo.Api;
 using PelvoTo.Desktop;
 using PelvoTo.Desktop.Models;
@@ -104,6 +106,17 @@ public sealed class StubServer : IAsyncDisposable
     private readonly WebApplication _app;
 
     public string ApiUrl { get; }
+
+    /// <summary>The stand-in's data, to look at what reached the server.</summary>
+    public Store Store => _app.Services.GetRequiredService<Store>();
+
+    /// <summary>Another client's change: an update or delete pushed as the owner on the row's current version.</summary>
+    public JsonObject PushAsOwner(string op, string table, string id, JsonObject? data = null) =>
+        Store.Push(Store.Accounts[0], new JsonObject
+        {
+            ["id"] = Guid.NewGuid().ToString(), ["table"] = table, ["op"] = op, ["recordId"] = id,
+            ["baseVersion"] = (long?)Store.Get(table, id)?["rowVersion"], ["data"] = data,
+        });
 
     private StubServer(WebApplication app, string apiUrl) => (_app, ApiUrl) = (app, apiUrl);
 

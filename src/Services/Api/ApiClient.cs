@@ -92,7 +92,7 @@ public sealed class ApiClient(HttpClient http, OfflineStore store) : IApiClient
                 await store.EnqueueAsync(e.Method, e.Path, e.BodyJson);
             }
         }
-        return await store.DrainAsync();
+        return entries;
     }
 
     private async Task<ApiResult<T>> Run<T>(Func<HttpRequestMessage> build, string path, CancellationToken ct)
