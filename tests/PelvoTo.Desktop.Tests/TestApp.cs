@@ -30,12 +30,8 @@ public static class TestApp
     [ModuleInitializer]
     internal static void UseTemporaryFolder() => NewFolder();
 
-    private static void NewFolder()
-    {
-        var home = Path.Combine(Root, Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(home);
-        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", home);
-    }
+    private static void NewFolder() =>
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, Guid.NewGuid().ToString("N")));
 
     public static AppBuilder BuildAvaloniaApp() =>
         AppBuilder.Configure<App>().UseHeadless(new AvaloniaHeadlessPlatformOptions());

@@ -17,7 +17,7 @@ public sealed class AppSettings {
   public static string Folder {
     get {
       var d = Path.Combine(
-        Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "PelvoTo");
+        Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "PelvoTo");
       Directory.CreateDirectory(d);
       return d;
     }
