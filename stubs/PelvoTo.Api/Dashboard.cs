@@ -50,7 +50,7 @@ public static class Dashboard
                 attendance = attendance.Count(a => Str(a, "approvalStatus") == "pending"),
                 pettyCash = store.All("petty_cash_entries").Count(e => Str(e, "status") == "pending"),
             },
-            recentProjects = projects.OrderByDescending(p => Str(p, "updatedAt")).Take(5)
+            recentProjects = projects.Where(p => Str(p, "status") == "in_progress").OrderByDescending(p => Str(p, "updatedAt")).Take(5)
                 .Select(p => new { id = Str(p, "id"), name = Str(p, "name"), status = Str(p, "status"), progress = (int)Num(p["progress"]) }),
             activity = store.Activity(10),
         };

@@ -23,7 +23,7 @@ public class PagesTests
         Assert.Equal(("2", "2 / 2", "0.2%", "$1,285 of $520,000"), (dashboard.ActiveProjects, dashboard.Present, dashboard.Budget, dashboard.BudgetNote));
         Assert.Equal(("2", "1"), (dashboard.PendingAttendance, dashboard.PendingPettyCash));
         Assert.Equal(7, dashboard.Bars.Count);
-        Assert.Equal(3, dashboard.Projects.Count);
+        Assert.Equal(2, dashboard.Projects.Count);
 
         stub.Store.Change(stub.Store.Accounts[0], "attendance", "b5000000-0000-4000-8000-000000000001", "approved", new JsonObject { ["approvalStatus"] = "approved" });
         await dashboard.LoadCommand.ExecuteAsync(null);
