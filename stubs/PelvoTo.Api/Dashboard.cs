@@ -18,6 +18,7 @@ public static class Dashboard
         var today = DateTime.Today;
         static string Day(DateTime d) => d.ToString("yyyy-MM-dd");
         var projects = store.All("projects");
+        var active = projects.Where(p => Str(p, "status") == "in_progress").ToList();
         var workers = store.All("workers");
         var attendance = store.All("attendance");
         var expenses = store.All("transactions").Where(t => Str(t, "type") == "expense").ToList();
@@ -32,7 +33,7 @@ public static class Dashboard
         return new
         {
             today = Day(today),
-            projects = new { active = projects.Count(p => Str(p, "status") == "in_progress"), total = projects.Count },
+            projects = new { active = active.Count, total = projects.Count },
             workforce = new { active = workers.Count(w => Str(w, "status") == "active"), total = workers.Count, presentToday = PresentOn(today) },
             attendance = new { days = Enumerable.Range(-6, 7).Select(i => new { date = Day(today.AddDays(i)), present = PresentOn(today.AddDays(i)) }) },
             finance = account.Permissions.Contains("finance.view")
@@ -50,7 +51,7 @@ public static class Dashboard
                 attendance = attendance.Count(a => Str(a, "approvalStatus") == "pending"),
                 pettyCash = store.All("petty_cash_entries").Count(e => Str(e, "status") == "pending"),
             },
-            recentProjects = projects.Where(p => Str(p, "status") == "in_progress").OrderByDescending(p => Str(p, "updatedAt")).Take(5)
+            recentProjects = active.OrderByDescending(p => Str(p, "updatedAt")).Take(5)
                 .Select(p => new { id = Str(p, "id"), name = Str(p, "name"), status = Str(p, "status"), progress = (int)Num(p["progress"]) }),
             activity = store.Activity(10),
         };
