@@ -86,7 +86,8 @@ public class PagesTests
     {
         await using var stub = await StubServer.StartAsync();
         var line = new Line();
-        var client = new ApiClient(new HttpClient(line) { BaseAddress = new Uri(stub.ApiUrl + "/") }, new OfflineStore());
+        var store = new OfflineStore();
+        var client = new ApiClient(new HttpClient(line) { BaseAddress = new Uri(stub.ApiUrl + "/") }, store);
         var (status, body) = await client.PostRawAsync("auth/login", new { email = "owner@msasa.test", password = "owner-pass-1" });
         Assert.Equal(200, status);
         client.SetSession((string)JsonNode.Parse(body)!["accessToken"]!, "");
@@ -94,12 +95,22 @@ public class PagesTests
         line.Down = true;
         var approve = await client.SendAsync<JsonNode>(HttpMethod.Post, "attendance/approve", new { ids = new[] { "b5000000-0000-4000-8000-000000000001" }, status = "approved" });
         var review = await client.SendAsync<JsonNode>(HttpMethod.Post, "petty-cash/entries/bb000000-0000-4000-8000-000000000001/review", new { status = "approved" });
-        Assert.True(approve.Queued && review.Queued);
+        var payroll = await client.SendAsync<JsonNode>(HttpMethod.Post, "payroll/runs/b7000000-0000-4000-8000-000000000002/approve", null);
+        Assert.True(approve.Queued && review.Queued && payroll.Queued);
 
         line.Down = false;
         var dashboard = await client.SendAsync<JsonObject>(HttpMethod.Get, "dashboard", null);
         Assert.True(dashboard.Success);
         Assert.Equal((1, 0), ((int)dashboard.Data!["pending"]!["attendance"]!, (int)dashboard.Data["pending"]!["pettyCash"]!));
         Assert.Equal("approved", (string?)stub.Store.Get("petty_cash_entries", "bb000000-0000-4000-8000-000000000001")!["status"]);
+        Assert.Equal("approved", (string?)stub.Store.Get("payroll_runs", "b7000000-0000-4000-8000-000000000002")!["status"]);
+
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => client.SendAsync<JsonNode>(HttpMethod.Post,
+            "petty-cash/entries/bb000000-0000-4000-8000-000000000001/review", new { status = "rejected" }, new CancellationToken(true)));
+        line.Down = true;
+        var upload = await client.PostMultipartAsync<JsonNode>("files", new MultipartFormDataContent { { new StringContent("site plan"), "file", "plan.txt" } });
+        var queued = Assert.Single(await store.DrainAsync());
+        Assert.True(upload.Queued);
+        Assert.Equal(("POST", "files", true), (queued.Method, queued.Path, queued.BodyJson.Contains("site plan")));
     }
 }

@@ -25,7 +25,7 @@ public partial class SyncEngine : ObservableObject
     [ObservableProperty, NotifyPropertyChangedFor(nameof(StatusText))] private bool isSyncing;
     [ObservableProperty, NotifyPropertyChangedFor(nameof(StatusText))] private DateTime? lastSyncedAt;
     [ObservableProperty, NotifyPropertyChangedFor(nameof(StatusText))] private int pendingCount;
-    [ObservableProperty, NotifyPropertyChangedFor(nameof(StatusText), nameof(HasIssues), nameof(IsHealthy))] private int issueCount;
+    [ObservableProperty, NotifyPropertyChangedFor(nameof(StatusText), nameof(HasIssues), nameof(IsHealthy), nameof(IsOfflineOnly))] private int issueCount;
     [ObservableProperty] private string? lastError;
 
     public event Action? DataChanged;

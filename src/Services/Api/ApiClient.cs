@@ -45,7 +45,7 @@ public sealed class ApiClient(HttpClient http, OfflineStore store) : IApiClient
     {
         try
         {
-            var res = await http.GetAsync(path, ct);
+            using var res = await http.GetAsync(path, ct);
             if (!res.IsSuccessStatusCode) return default;
             return await res.Content.ReadFromJsonAsync<T>(JsonRead.Options, ct);
         }
@@ -97,10 +97,10 @@ public sealed class ApiClient(HttpClient http, OfflineStore store) : IApiClient
 
     private async Task<ApiResult<T>> Run<T>(Func<HttpRequestMessage> build, string path, CancellationToken ct)
     {
+        using var req = build();
         try
         {
             await DrainAsync(ct);
-            using var req = build();
             if (_token is not null)
                 req.Headers.Authorization = new AuthenticationHeaderValue("Bearer", _token);
             using var res = await http.SendAsync(req, ct);
@@ -123,11 +123,11 @@ public sealed class ApiClient(HttpClient http, OfflineStore store) : IApiClient
             return new ApiResult<T>(false, default, "Unexpected response from server.", false, (int)res.StatusCode);
         }
         catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException or TimeoutException
-            or IOException or System.Net.Sockets.SocketException or OperationCanceledException)
+            or IOException or System.Net.Sockets.SocketException or OperationCanceledException && !ct.IsCancellationRequested)
         {
             try
             {
-                await store.EnqueueAsync(build().Method.Method, path, await build().Content!.ReadAsStringAsync(ct));
+                await store.EnqueueAsync(req.Method.Method, path, req.Content is null ? "null" : await req.Content.ReadAsStringAsync(ct));
             }
             catch { /* ignore retry queue errors */ }
             return new ApiResult<T>(true, default, "Offline – queued.", true, 0);

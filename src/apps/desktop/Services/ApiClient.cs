@@ -29,7 +29,7 @@ public sealed class ApiClient {
     var v = SecureStore.Load();
     if (string.IsNullOrEmpty(v)) return;
     var u = AuthUri;
-    _cookies.Add(new Cookie(RefreshCookie, v, "/api/auth", u.Host));
+    _cookies.Add(new Cookie(RefreshCookie, v, u.AbsolutePath[..u.AbsolutePath.LastIndexOf('/')], u.Host));
   }
   public async Task LoginAsync(string email, string password) {
     var res = await _http.PostAsJsonAsync(BaseUrl + "/auth/login", new { email, password }, Json);

@@ -144,7 +144,7 @@ public sealed class LocalStore : IDisposable
                     if (data != null)
                         foreach (var kv in data) row[kv.Key] = kv.Value?.DeepClone();
                     row["_local"] = true;
-                    Exec("update records set json = $j where tbl = $t and id = $i",
+                    Exec("insert into records(tbl, id, version, json) values($t, $i, 0, $j) on conflict(tbl, id) do update set json = excluded.json",
                         ("$t", tbl), ("$i", recordId), ("$j", row.ToJsonString()));
                     break;
                 }
