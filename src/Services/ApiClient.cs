@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
+using PelvoTo.Desktop.Models;
 namespace PelvoTo.Desktop.Services;
 public sealed class ApiClient {
   public static readonly JsonSerializerOptions Json =
@@ -34,7 +35,7 @@ public sealed class ApiClient {
   public async Task LoginAsync(string email, string password) {
     var res = await _http.PostAsJsonAsync(BaseUrl + "/auth/login", new { email, password }, Json);
     await EnsureOk(res);
-    var body = await res.Content.ReadFromJsonAsync<PelvoTo.Desktop.Models.TokenResponse>(Json)!;
+    var body = await res.Content.ReadFromJsonAsync<TokenResponse>(Json)!;
     _accessToken = body.AccessToken;
     PersistRefreshCookie();
   }
@@ -68,7 +69,7 @@ public sealed class ApiClient {
         return RestoreResult.SignedOut;
       }
       if (!r.IsSuccessStatusCode) return RestoreResult.Offline;
-      var res = await r.Content.ReadFromJsonAsync<PelvoTo.Desktop.Models.TokenResponse>(Json)!;
+      var res = await r.Content.ReadFromJsonAsync<TokenResponse>(Json)!;
       _accessToken = res.AccessToken;
       PersistRefreshCookie();
       return RestoreResult.Ok;
@@ -81,7 +82,7 @@ public sealed class ApiClient {
     catch { /* network failure: still clear local state */ }
     _accessToken = null;
     SecureStore.Save(null);
-    foreach (System.Net.Cookie c in _cookies.GetCookies(AuthUri)) c.Expired = true;
+    foreach (Cookie c in _cookies.GetCookies(AuthUri)) c.Expired = true;
   }
   public Task<T> GetAsync<T>(string path) =>
     SendAsync<T>(HttpMethod.Get, path, null);

@@ -39,7 +39,7 @@ public sealed class LocalStore : IDisposable
     {
         Current?.Dispose();
         string dir = Path.Combine(AppSettings.Folder, "data");
-        System.IO.Directory.CreateDirectory(dir);
+        Directory.CreateDirectory(dir);
         Current = new LocalStore(Path.Combine(dir, $"{tenantId}_{userId}.db"));
         return Current;
     }

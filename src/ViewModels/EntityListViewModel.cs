@@ -2,10 +2,8 @@ using System.Collections.ObjectModel;
 using System.Text.Json.Nodes;
 using PelvoTo.Desktop.Services;
 using Avalonia.Threading;
-using ThreadTask = System.Threading.Tasks.Task;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using ThreadTasks = System.Threading.Tasks;
 
 namespace PelvoTo.Desktop.ViewModels;
 
@@ -269,7 +267,7 @@ public partial class EntityListViewModel : ViewModelBase, IDisposable
     }
 
     [RelayCommand]
-    private async ThreadTask RunAction(ActionVm action)
+    private async Task RunAction(ActionVm action)
     {
         if (SelectedRow == null || IsBusy) return;
         Message = null;
@@ -296,5 +294,5 @@ public partial class EntityListViewModel : ViewModelBase, IDisposable
     }
 
     [RelayCommand]
-    private ThreadTasks.Task SyncNow() => SyncEngine.Instance.SyncNowAsync();
+    private Task SyncNow() => SyncEngine.Instance.SyncNowAsync();
 }

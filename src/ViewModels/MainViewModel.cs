@@ -37,13 +37,13 @@ public partial class MainViewModel : ViewModelBase
     }
 
     // ----- Cached identity for offline entry ----------------------------
-    private static string MeCachePath => System.IO.Path.Combine(AppSettings.Folder, "me.json");
+    private static string MeCachePath => Path.Combine(AppSettings.Folder, "me.json");
 
     private static Me LoadCachedMe()
     {
         try
         {
-            return System.IO.File.Exists(MeCachePath) ? JsonSerializer.Deserialize<Me>(System.IO.File.ReadAllText(MeCachePath), ApiClient.Json) : null;
+            return File.Exists(MeCachePath) ? JsonSerializer.Deserialize<Me>(File.ReadAllText(MeCachePath), ApiClient.Json) : null;
         }
         catch { return null; }
     }
@@ -53,7 +53,7 @@ public partial class MainViewModel : ViewModelBase
         try
         {
             if (AppServices.Me != null)
-                System.IO.File.WriteAllText(MeCachePath, JsonSerializer.Serialize(AppServices.Me, ApiClient.Json));
+                File.WriteAllText(MeCachePath, JsonSerializer.Serialize(AppServices.Me, ApiClient.Json));
         }
         catch { /* best effort */ }
     }
@@ -88,7 +88,7 @@ public partial class MainViewModel : ViewModelBase
         LocalStore.Close();
         await AppServices.Api.LogoutAsync();
         AppServices.Me = null;
-        try { System.IO.File.Delete(MeCachePath); } catch { }
+        try { File.Delete(MeCachePath); } catch { }
         ShowLogin(pending > 0 ? $"{pending} unsynced change(s) are kept on this computer and will sync next time you sign in." : null);
     }
 
