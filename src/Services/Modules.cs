@@ -27,7 +27,7 @@ public static class Modules
             Columns = new[]
             {
                 new ColumnDef("Project", (r, _) => $"{JsonX.Str(r["name"])}  ·  {JsonX.Str(r["code"]) ?? "new"}", 2.4),
-                new ColumnDef("Client", (r, _) => Fmt.Text(r[("clientName")])),
+                new ColumnDef("Client", (r, _) => Fmt.Text(r["clientName"])),
                 new ColumnDef("Status", (r, _) => Fmt.Title(r["status"])),
                 new ColumnDef("Priority", (r, _) => Fmt.Title(r["priority"]), 0.8),
                 new ColumnDef("Budget", (r, _) => Fmt.Money(r["budget"], r["currency"])),

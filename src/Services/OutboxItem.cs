@@ -1,6 +1,6 @@
 using System.Text.Json.Nodes;
 namespace PelvoTo.Desktop.Services;
-/// <summary>A queued offline mutation (persisted to SQLite; see <see cref="CacheDb"/>).</summary>
+/// <summary>A queued offline mutation (persisted to SQLite; see <see cref="LocalStore"/>).</summary>
 public sealed class OutboxItem {
   public string Id { get; init; } = "";
   public string Table { get; init; } = "";

@@ -1,3 +1,4 @@
+using System.Net;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Text;
@@ -77,14 +78,14 @@ public sealed class ApiClient(HttpClient http, OfflineStore store) : IApiClient
             {
                 if (_token is not null)
                     http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", _token);
-                using var http2 = e.Method switch
+                using var res = e.Method switch
                 {
                     "POST" => await http.PostAsJsonAsync(e.Path, JsonSerializer.Deserialize<object>(e.BodyJson, JsonRead.Options), JsonRead.Options, ct),
                     "PUT" => await http.PutAsJsonAsync(e.Path, JsonSerializer.Deserialize<object>(e.BodyJson, JsonRead.Options), JsonRead.Options, ct),
                     "DELETE" => await http.DeleteAsync(e.Path, ct),
                     _ => default
                 };
-                if (http2 is null || http2.IsSuccessStatusCode || (int)http2.StatusCode == 409) continue;
+                if (res is null || res.IsSuccessStatusCode || res.StatusCode == HttpStatusCode.Conflict) continue;
                 await store.EnqueueAsync(e.Method, e.Path, e.BodyJson);
             }
             catch
